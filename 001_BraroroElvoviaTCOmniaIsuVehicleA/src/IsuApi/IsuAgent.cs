@@ -9,6 +9,7 @@ using Braroro.Elvovia.TC.Libs.Abstractions.Rest;
 using Braroro.Elvovia.TC.Libs.DataModels.Vehicles;
 using Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi.DataModel;
+using Vehicle = Braroro.Elvovia.TC.Libs.DataModels.Vehicles.Vehicle;
 
 namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi
 {

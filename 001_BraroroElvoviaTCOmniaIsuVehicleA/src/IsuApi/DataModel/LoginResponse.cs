@@ -20,6 +20,10 @@ namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi.DataModel
 			=> $"{nameof(Username)}:{Username}, {nameof(Server)}:{Server}, {nameof(AuthKey)}:***";
 	}
 	
+	public class Status
+	{
+	}
+
 	public class LoginResponse
     {
         public Status Status { get; set; }

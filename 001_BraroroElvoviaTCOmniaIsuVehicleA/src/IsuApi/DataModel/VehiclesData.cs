@@ -7,4 +7,9 @@ namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi.DataModel
     {
         public Vehicle[] Vehicles { get; set; }
     }
+
+    public class VehiclesResponse
+    {
+        public VehiclesData Data { get; set; }
+    }
 }

@@ -33,7 +33,7 @@ namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi.Mapping
 				.ForMember(m => m.Type				,opt => opt.MapFrom(src => config.VehicleType))
 				.ForMember(m => m.Description 		,opt => opt.MapFrom(src => src.VehicleDetails))
 				.ForMember(m => m.Heading			,opt => opt.MapFrom(src => int.Parse(src.Angle)))
-				.ForMember(m => m.Status 			,opt => opt.MapFrom(src => (VehicleStatus)src.Status))
+				.ForMember(m => m.Status 			,opt => opt.MapFrom(src => (VehicleStatus)config.Status[src.Status]))
 				.ForMember(m => m.LastUpdateTime	,opt => opt.MapFrom(src => long.Parse(src.LastUpdateTimestamp).UnixTimeToDateTime()))
 				.ForMember(m => m.StatusTime		,opt => opt.MapFrom(src => long.Parse(src.LastUpdateTimestamp).UnixTimeToDateTime()))
 				.ForMember(m => m.Position			,opt => opt.MapFrom(src => new GeographyPoint
