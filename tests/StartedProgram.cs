@@ -93,6 +93,7 @@ namespace BackEnd.Tests
         {
             process.Kill(true);
             process.WaitForExit();
+            Directory.Delete(WorkingFolder, true);
         }
     }
 
