@@ -25,13 +25,16 @@ namespace BackEnd.Tests
                 var agent = new VehicleAgent(store);
                 agent.Update(new Vehicle { ExternalCode = "A1", PlateNumber = "AA111AA", Type = 3 });
                 agent.Update(new Vehicle { ExternalCode = "B2", PlateNumber = "BB222BB", Type = 3 });
-                Adapter = StartedProgram.Service(StartedProgram.VehicleAdapter, store, $"--IsuVehicleAdapter:IsuRest:BaseAddress=http://127.0.0.1:{StartedProgram.FreePort()}/");
+                Adapter = AdapterWithoutIsu(store);
             }
 
             public void Dispose() => Adapter.Dispose();
         }
 
         private readonly StartedProgram adapter;
+
+        private static StartedProgram AdapterWithoutIsu(string store)
+            => StartedProgram.Service(StartedProgram.VehicleAdapter, store, $"--IsuVehicleAdapter:IsuRest:BaseAddress=http://127.0.0.1:{StartedProgram.FreePort()}/");
 
         public VehicleControllerTests(SeededAdapter seeded) => adapter = seeded.Adapter;
 
@@ -74,7 +77,7 @@ namespace BackEnd.Tests
         {
             var store = StartedProgram.NewStore();
             File.WriteAllText(store, "not json");
-            using var broken = StartedProgram.Service(StartedProgram.VehicleAdapter, store, $"--IsuVehicleAdapter:IsuRest:BaseAddress=http://127.0.0.1:{StartedProgram.FreePort()}/");
+            using var broken = AdapterWithoutIsu(store);
 
             var response = broken.Get("/api/Vehicle");
 
