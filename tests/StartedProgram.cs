@@ -36,8 +36,9 @@ namespace BackEnd.Tests
             start.ArgumentList.Add(binary);
             Array.ForEach(args, start.ArgumentList.Add);
             process = Process.Start(start);
-            process.OutputDataReceived += (_, line) => { lock (output) output.AppendLine(line.Data); };
-            process.ErrorDataReceived += (_, line) => { lock (output) output.AppendLine(line.Data); };
+            DataReceivedEventHandler collect = (_, line) => { lock (output) output.AppendLine(line.Data); };
+            process.OutputDataReceived += collect;
+            process.ErrorDataReceived += collect;
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             WaitFor("Application started.");

@@ -19,6 +19,9 @@ namespace StandInServers
 
         private const ushort DoneError = 0x0002, DoneCount = 0x0010;
 
+        // The columns of GetEventCoordinates' row, as named in the events file.
+        private static readonly string[] Columns = { "Latitude", "Longitude" };
+
         private readonly IConfiguration settings;
 
         private MisticServer(IConfiguration settings) => this.settings = settings;
@@ -138,7 +141,7 @@ namespace StandInServers
             // COLMETADATA: two nullable FLTN(8) columns.
             reply.Write((byte)0x81);
             reply.Write((ushort)2);
-            foreach (var column in new[] { "Latitude", "Longitude" })
+            foreach (var column in Columns)
             {
                 reply.Write(0);
                 reply.Write((ushort)0x0001);
@@ -149,7 +152,7 @@ namespace StandInServers
             if (found != null)
             {
                 reply.Write((byte)0xD1);
-                foreach (var column in new[] { "Latitude", "Longitude" })
+                foreach (var column in Columns)
                 {
                     reply.Write((byte)8);
                     reply.Write(found[column].GetValue<double>());
