@@ -20,13 +20,14 @@ namespace BackEnd.Tests
 
             public readonly string Store = StartedProgram.NewStore();
 
+            public readonly string Events = Path.Combine(Directory.CreateTempSubdirectory().FullName, "events.json");
+
             public readonly StartedProgram Adapter;
 
             public Servers()
             {
-                var events = Path.Combine(Directory.CreateTempSubdirectory().FullName, "events.json");
-                File.WriteAllText(events, """{ "EV-T": { "Latitude": 45.0, "Longitude": 9.0 } }""");
-                StandIns = new StandIns($"--Mistic:EventsFile={events}");
+                File.WriteAllText(Events, """{ "EV-T": { "Latitude": 45.0, "Longitude": 9.0 } }""");
+                StandIns = new StandIns($"--Mistic:EventsFile={Events}");
 
                 // North of the event by 0.005°, 0.01° and 0.02° (about 556, 1112 and 2224 m).
                 var agent = new VehicleAgent(Store);
@@ -86,6 +87,18 @@ namespace BackEnd.Tests
         {
             using var adapter = servers.RoutingAdapter("--IsuRoutingAdapter:MireoRest:AsyncRequest=true");
 
+            Assert.Equal("3: near, middle, far", Mission(adapter, "searchRadius=3000&eventCode=EV-T"));
+        }
+
+        [Fact]
+        public void EventsAreFoundOnceTheDatabaseComesUp()
+        {
+            var port = StartedProgram.FreePort();
+            using var adapter = servers.RoutingAdapter($"--DataAccess:Connections:0:Server=127.0.0.1,{port}");
+            Assert.Equal("0: ", Mission(adapter, "searchRadius=3000&eventCode=EV-T"));
+
+            using var database = new StandIns($"--Mistic:EventsFile={servers.Events}", $"--Mistic:Port={port}");
+            adapter.Until(() => Mission(adapter, "searchRadius=3000&eventCode=EV-T") != "0: ", "the event once the database is up");
             Assert.Equal("3: near, middle, far", Mission(adapter, "searchRadius=3000&eventCode=EV-T"));
         }
     }

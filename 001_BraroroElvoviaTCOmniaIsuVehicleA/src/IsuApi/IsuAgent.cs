@@ -38,7 +38,8 @@ namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi
 
 		/// <summary>
 		/// Logs in for an auth key, then fetches vehicles with it. Returns null when the response
-		/// holds no vehicles; transport and parse failures throw ValidationException.
+		/// holds no vehicles; transport and parse failures and a login without data throw
+		/// ValidationException.
 		/// </summary>
 		public Vehicle[] GetVehicles()
 		{
@@ -53,6 +54,10 @@ namespace Braroro.Elvovia.TC.Omnia.IsuVehicleAdapter.IsuApi
 			// Deserialize Response
 			if ( !serializer.TryDeserialize<LoginResponse>(text, out var login, out e) )
 				throw ValidationException.GetNew($"Error while Deserialize Json for Login. Json: {text}", e);
+			
+			// An error answer has a status and no data block, so no auth key.
+			if ( login?.Data == null )
+				throw ValidationException.GetNew($"Error on Rest Api Login. Json: {text}", null);
 			
 			Logger.Debug($"Login successfully: {login}");
 			

@@ -23,8 +23,8 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.BusinessLogic
 
    /// <summary>
    /// Finds vehicles of the configured type within a radius of an event and asks the routing
-   /// service for each one's route. Owns one SQL connection, opened on first use and released by
-   /// Dispose.
+   /// service for each one's route. Owns one SQL connection, opened on first use (again after a
+   /// failure) and released by Dispose.
    /// </summary>
    public class VehicleManager : IVehicleManager, IDisposable
    {
@@ -256,9 +256,11 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.BusinessLogic
 
          try
          {
-            // The connection is opened once and reused for the lifetime of this instance.
-            if (this._dbConnection == null)
+            // The connection is opened once and reused for the lifetime of this instance; one that
+            // failed to open or was closed since is replaced on the next call.
+            if (this._dbConnection?.State != ConnectionState.Open)
             {
+               this._dbConnection?.Dispose();
                this._dbConnection = new SqlConnection(this.GetMisticConnectionString());
                this._dbConnection.Open();
             }

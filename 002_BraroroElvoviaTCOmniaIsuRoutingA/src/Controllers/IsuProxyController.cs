@@ -71,15 +71,13 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.Controllers
             }
             catch (Exception e)
             {
-                // Any failure becomes a 422 carrying the exception message, source and stack
-                // trace.
+                // Any failure is logged and becomes a 422 with a plain message; the exception's
+                // details stay in the log.
                 Logger.Warn(e);
 
                 var result = new Dictionary<string, string>
                 {
-                    { "Error message", e.Message },
-                    { "Error source", e.Source },
-                    { "Error stacktrace", e.StackTrace }
+                    { "Error message", "The ISUs mission could not be computed" }
                 };
 
                 return UnprocessableEntity(result);
