@@ -16,9 +16,9 @@ namespace BackEnd.Tests
     /// </summary>
     public sealed class StartedProgram : IDisposable
     {
-        public const string VehicleAdapter = "001_BraroroElvoviaTCOmniaIsuVehicleA/src/IsuVehicleAdapter";
+        public const string VehicleAdapter = "src/IsuVehicleAdapter/IsuVehicleAdapter";
 
-        public const string RoutingAdapter = "002_BraroroElvoviaTCOmniaIsuRoutingA/src/IsuRoutingAdapter";
+        public const string RoutingAdapter = "src/IsuRoutingAdapter/IsuRoutingAdapter";
 
         public static readonly HttpClient Http = new HttpClient();
 
