@@ -88,14 +88,12 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.BusinessLogic
          // comma and semicolon. Invariant culture keeps '.' as the decimal separator, so a
          // comma-decimal culture cannot add extra separators. Vehicle lon 9.2, lat 45.5 and event
          // lon 9.3, lat 45.6 give "9.2%2C45.5%3B9.3%2C45.6.json".
-         var result = vehiclePosition.Longitude.ToString( CultureInfo.InvariantCulture) + "%2C" + // longitude
-                      vehiclePosition.Latitude.ToString(CultureInfo.InvariantCulture)  + "%3B" +  // latitude
+         return vehiclePosition.Longitude.ToString( CultureInfo.InvariantCulture) + "%2C" + // longitude
+                vehiclePosition.Latitude.ToString(CultureInfo.InvariantCulture)  + "%3B" +  // latitude
 
-                      // End
-                      eventPosition.Longitude.ToString(        CultureInfo.InvariantCulture) + "%2C" + // longitude
-                      eventPosition.Latitude.ToString(CultureInfo.InvariantCulture)  + ".json";
-
-         return result;
+                // End
+                eventPosition.Longitude.ToString(        CultureInfo.InvariantCulture) + "%2C" + // longitude
+                eventPosition.Latitude.ToString(CultureInfo.InvariantCulture)  + ".json";
       }
 
       private bool IsOnSearchRadius(GeographyPoint firstPosition, GeographyPoint secondPosition, int searchRadius)
@@ -126,9 +124,7 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.BusinessLogic
          // close to 0 or 1.
          var c = 2 * Math.Atan2(y: Math.Sqrt(d: a), x: Math.Sqrt(1 - a));
 
-         var d = c * 6371e+3;
-
-         return d;
+         return c * 6371e+3;
       }
 
       /// <summary>
@@ -291,14 +287,12 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.BusinessLogic
       {
          // Uses the first connection whose DataBase is "Mistic". The result is null if there is
          // none. The password is stored encrypted and decrypted only here.
-         var connString = this._configDb.Connections.Where(predicate: connection => connection.DataBase == "Mistic")
-                             .Select(selector: misticCOnnection =>
-                                               "Data Source=" + misticCOnnection.Server      + ";" +
-                                               "UID="         + misticCOnnection.Username    + ";" +
-                                               "PWD="         + this._security.Decrypt(encodedString: misticCOnnection.Password) + ";" +
-                                               "Initial Catalog=" + misticCOnnection.Name).FirstOrDefault();
-
-         return connString;
+         return this._configDb.Connections.Where(predicate: connection => connection.DataBase == "Mistic")
+                   .Select(selector: misticConnection =>
+                                     "Data Source=" + misticConnection.Server      + ";" +
+                                     "UID="         + misticConnection.Username    + ";" +
+                                     "PWD="         + this._security.Decrypt(encodedString: misticConnection.Password) + ";" +
+                                     "Initial Catalog=" + misticConnection.Name).FirstOrDefault();
       }
 
       protected virtual void Dispose(bool disposing)
