@@ -52,18 +52,18 @@ namespace Braroro.Elvovia.TC.Omnia.IsuRoutingAdapter.Controllers
                 isus = isus.OrderBy(route => route.Duration).ThenBy(route => route.Distance).ToList();
                 
                 // Count is the total before paging, so clients can work out how many pages exist.
-                var result = isus.Count;
+                var count = isus.Count;
                 // Paging only applies when there is more than one page; page 1 with 7 results and
                 // limit 10 returns all 7. With 25 results, limit 10 and page 3, it skips 20 and
                 // returns 5. The start argument is never used.
-                if (result > limit)
+                if (count > limit)
                 {
                     isus = isus.Skip((page - 1) * limit).Take(limit).ToList();                    
                 }
 
                 var response = new Dictionary<string, object>
                 {
-                    { "Count", result },
+                    { "Count", count },
                     { "list", isus }
                 };
 
